@@ -1,0 +1,70 @@
+using Draberia.Interfaces;
+using System;
+using System.Collections.Generic;
+
+namespace Draberia.Common
+{
+    /// <summary>
+    /// Allows for making calls which won't fail if the listening component isn't present.
+    /// </summary>
+    public sealed class EventAggregator : IEventAggregator
+    {
+        /// <summary>
+        /// Subscriptions are matched in the order they were added.
+        /// </summary>
+        private readonly List<Subscription> _subscriptions = new List<Subscription>();
+
+        public void Publish<T>(T message)
+        {
+            var messageType = typeof(T);
+            for (int i=0; i<_subscriptions.Count; i++)
+            {
+                var subscription = _subscriptions[i];
+                // Matching uses the static type T. A subscriber to a base type also gets derived
+                // messages, but Publish<object> reaches only object subscribers.
+                if (subscription.Type.IsAssignableFrom(messageType))
+                {
+                    subscription.Handle(message);
+                }
+            }
+        }
+
+        public Guid Subscribe<T>(Action<T> action)
+        {
+            if (action == null)
+            {
+                // A null action throws before anything is stored.
+                throw new NullReferenceException(nameof(action));
+            }
+
+            var messageType = typeof(T);
+            // The token is the only handle for unsubscribing later.
+            var token = Guid.NewGuid();
+            var subscription = new Subscription(messageType, action, token);
+
+            lock (_subscriptions)
+            {
+                _subscriptions.Add(subscription);
+            }
+
+            return token;
+        }
+
+        public void Unsubscribe(Guid token)
+        {
+            lock (_subscriptions)
+            {
+                // An unknown token removes nothing and does not throw.
+                _subscriptions.RemoveAll(x => x.Token == token);
+            }
+        }
+
+        public void ClearSubscriptions()
+        {
+            lock (_subscriptions)
+            {
+                _subscriptions.Clear();
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Draberia.Events
+{
+    /// <summary>
+    /// Published after a Keystone check completes.
+    /// </summary>
+    class KeystoneCheckCompleted
+    {
+    }
+}

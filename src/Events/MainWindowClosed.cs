@@ -1,0 +1,9 @@
+namespace Draberia.Events
+{
+    /// <summary>
+    /// Published after the main window has closed.
+    /// </summary>
+    class MainWindowClosed
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using Draberia.Interfaces;
+
+namespace Draberia.Events
+{
+    /// <summary>
+    /// Signals that the given modal should open.
+    /// </summary>
+    class ModalOpenEvent
+    {
+        internal ModalOpenEvent(IModal modal)
+        {
+            ModalViewModel = modal;
+        }
+
+        internal IModal ModalViewModel { get; }
+    }
+}

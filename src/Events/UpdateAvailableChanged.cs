@@ -1,0 +1,20 @@
+using Draberia.Model;
+
+namespace Draberia.Events
+{
+    /// <summary>
+    /// NotificationData is passed through as given, even when Available is false.
+    /// </summary>
+    internal class UpdateAvailableChanged
+    {
+        internal bool Available { get; }
+
+        internal NotificationData NotificationData { get; }
+
+        internal UpdateAvailableChanged(bool available, NotificationData notificationData)
+        {
+            Available = available;
+            NotificationData = notificationData;
+        }
+    }
+}

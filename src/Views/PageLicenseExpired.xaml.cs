@@ -1,0 +1,16 @@
+namespace Draberia.Views
+{
+    /// <summary>
+    /// Interaction logic for PageLicenseExpired.xaml
+    /// </summary>
+    public partial class PageLicenseExpired
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML for this view.
+        /// </summary>
+        public PageLicenseExpired()
+        {
+            InitializeComponent();
+        }
+    }
+}
