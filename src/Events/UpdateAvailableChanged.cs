@@ -11,7 +11,7 @@ namespace Draberia.Events
 
         internal NotificationData NotificationData { get; }
 
-        internal UpdateAvailableChanged(bool available, NotificationData notificationData)
+        internal UpdateAvailableChanged(bool available, NotificationData notificationData = null)
         {
             Available = available;
             NotificationData = notificationData;

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Security;
 
 namespace Draberia.Extensions
@@ -17,6 +19,26 @@ namespace Draberia.Extensions
                 secureString.AppendChar(c);
 
             return secureString;
+        }
+
+        /// <summary>
+        /// Copies the characters out through unmanaged memory, which is zeroed and freed after.
+        /// </summary>
+        public static string ToUnsecureString(this SecureString secureString)
+        {
+            if (secureString == null)
+                return string.Empty;
+
+            IntPtr pointer = IntPtr.Zero;
+            try
+            {
+                pointer = Marshal.SecureStringToGlobalAllocUnicode(secureString);
+                return Marshal.PtrToStringUni(pointer);
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(pointer);
+            }
         }
     }
 }

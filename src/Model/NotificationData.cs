@@ -7,7 +7,7 @@ namespace Draberia.Model
     /// </summary>
     public class NotificationData
     {
-        public NotificationData(NotificationType type, string fileName, int days)
+        public NotificationData(NotificationType type, string fileName, int days = 0)
         {
             Type = type;
             FileName = fileName;

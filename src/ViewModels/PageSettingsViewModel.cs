@@ -57,6 +57,11 @@ namespace Draberia.ViewModels
         private int _notifyPeriod;
         private List<string> _availableTunnelDrivers;
         private readonly Dictionary<MBVPNLib._MBVpnDriverType, int> _driverTypeIndexes;
+        // SKELETON: to be written.
+        internal PageSettingsViewModel(ILogger logger, IEventAggregator eventAggregator, IRegistryService registryService, ILicensingService licensingService, MBVPNLib.MBVpnServiceController serviceController)
+        {
+        }
+
         public IEventAggregator EventAggregator => _eventAggregator;
 
         public string ExpirationMessageTitle

@@ -55,5 +55,10 @@ namespace Draberia.Views
                 { }
             }
         }
+    
+        // SKELETON: to be written.
+        private void WebBrowserLoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+        }
     }
 }
