@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -21,8 +22,7 @@ namespace Draberia.Extensions
 
         /// <summary>
         /// Each part must be a decimal number from 0 to 255 with at most three characters; a
-        /// leading plus or minus is rejected because the value would fall outside the range or
-        /// exceed the length.
+        /// leading plus or minus, or a space, is rejected because only digits are parsed.
         /// </summary>
         public static bool IsValidIPv4(this string s, bool allowCIDR)
         {
@@ -57,7 +57,7 @@ namespace Draberia.Extensions
                 if (parts[i].Length > 3)
                     return false;
 
-                if (int.TryParse(parts[i], out int value))
+                if (int.TryParse(parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out int value))
                 {
                     if (value < 0 || value > 255)
                     {
