@@ -5,10 +5,13 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using System.Windows;
+using Draberia.Common;
+using Draberia.Enums;
 using Draberia.Events;
 using Draberia.Interfaces;
 using Draberia.Logging;
 using Draberia.Services;
+using Draberia.ViewModels;
 using Draberia.Views;
 using Draberia.Vpn.Interop;
 using Microsoft.Win32;
@@ -77,6 +80,56 @@ namespace Draberia
                     Current.DispatcherUnhandledException += CurrentDispatcherUnhandledException;
                     AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
                     System.Threading.Tasks.TaskScheduler.UnobservedTaskException += TaskSchedulerUnobservedTaskException;
+
+                    // COM throws when the service is not registered, so a missing service shows
+                    // here.
+                    MBVpnLicenseController licenseController;
+                    MBVpnControllerClass vpnController;
+                    try
+                    {
+                        _vpnServiceController = new MBVpnServiceControllerClass();
+                        licenseController = _vpnServiceController.LicenseController;
+                        _ = _vpnServiceController.UpdateController;
+                        vpnController = (MBVpnControllerClass)_vpnServiceController.VpnController;
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.Error(ex, "MBVpnService not found.");
+                        MessageBoxService.ShowError(TranslationService.GetValue("Error"), TranslationService.GetValue("ServiceNotFound"));
+                        Environment.Exit((int)ExitCodes.ServiceNotFound);
+                        return;
+                    }
+
+                    _eventAggregator = new EventAggregator();
+                    _registryService = new RegistryService();
+                    _licensingService = new LicensingService(_log, _eventAggregator, licenseController);
+                    _dialogService = new DialogService();
+
+                    // Language and theme are set before anything shows text or colours.
+                    TranslationService.LanguageCode = _registryService.GetLanguage();
+                    _eventAggregator.Subscribe<ThemeChanged>(OnThemeChanged);
+                    _eventAggregator.Subscribe<RestartRequested>(OnRestartRequested);
+                    _eventAggregator.Publish(new ThemeChanged(_registryService.GetDarkMode() ? Theme.DarkTheme : Theme.LightTheme));
+
+                    // The tray is created before the main window view model publishes its start
+                    // page, so the tray sees the first Connect page and shows its switch item.
+                    _trayService = new TrayService(_log, _eventAggregator, vpnController);
+                    _trayService.Create();
+                    _vpnServiceController.ServiceStopping += OnServiceStopping;
+
+                    _mainWindowViewModel = new MainWindowViewModel(_log, _eventAggregator, _registryService, _licensingService, _dialogService, _vpnServiceController);
+                    _windowService = new WindowService(_log, _eventAggregator, _mainWindowViewModel, licenseController, _registryService);
+
+                    // "nowin" is the auto-launch start: no window opens, and the tray is told the
+                    // window is closed so that its clicks count.
+                    if (e.Args.Contains("nowin"))
+                    {
+                        _eventAggregator.Publish(new MainWindowClosed());
+                    }
+                    else
+                    {
+                        _eventAggregator.Publish(new MainWindowOpenRequested());
+                    }
                 }
                 else
                 {

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Draberia.ViewModels;
 using Draberia.Model;
+using Microsoft.Win32;
 
 namespace Draberia.Services
 {
@@ -35,6 +36,30 @@ namespace Draberia.Services
         private TooltipData _tooltipData = null;
         private int _windowsMajorVersion;
         private int _windowsBuild;
+
+        public TrayService(ILogger logger, IEventAggregator eventAggregator, MBVpnControllerClass vpnControllerClass)
+        {
+            _log = logger.ForContext<TrayService>();
+            _eventAggregator = eventAggregator;
+            _vpnControllerClass = vpnControllerClass;
+
+            _windowsMajorVersion = Environment.OSVersion.Version.Major;
+            _windowsBuild = Environment.OSVersion.Version.Build;
+
+            _eventAggregator.Subscribe<ConnectionStateChanged>(OnConnectionStateChanged);
+            _eventAggregator.Subscribe<UIRequestedConnectionStateChange>(OnUIRequestedConnectionStateChange);
+            _eventAggregator.Subscribe<UpdateAvailableChanged>(OnUpdateAvailableChanged);
+            _eventAggregator.Subscribe<MainWindowClosed>(OnMainWindowClosed);
+            _eventAggregator.Subscribe<MainWindowOpened>(OnMainWindowOpened);
+            _eventAggregator.Subscribe<PageChanged>(OnPageChanged);
+            _eventAggregator.Subscribe<LanguageChanged>(OnLanguageChanged);
+            _eventAggregator.Subscribe<TrayNotificationEvent>(OnTrayNotificationEvent);
+            _eventAggregator.Subscribe<ToastNotificationEvent>(OnToastNotificationEvent);
+
+            _vpnControllerClass.ConnectionStateChanged += OnVPNConnectionStateChanged;
+            _vpnControllerClass.KillSwitchStatusChanged += OnKillSwitchStatusChanged;
+            SystemEvents.DisplaySettingsChanged += OnDisplaySettingsChanged;
+        }
 
         public void Create()
         {
@@ -228,12 +253,12 @@ namespace Draberia.Services
 
         private void OnPageChanged(PageChanged viewChanged)
         {
-            // The switch and pause entries are revealed the first time the Connect page is shown
-            // after load or after an unlicensed reset.
+            // The switch entry (Items[3]; the pause entry is never hidden) is revealed the first
+            // time the Connect page is shown after load or after an unlicensed reset.
             if (!_isLoaded && viewChanged.PageType == PageType.Connect)
             {
                 _isLoaded = true;
-                var menuItem = _notifyIcon?.ContextMenuStrip?.Items[2];
+                var menuItem = _notifyIcon?.ContextMenuStrip?.Items[3];
                 if (menuItem != null)
                 {
                     menuItem.Visible = true;
@@ -459,14 +484,14 @@ namespace Draberia.Services
                 tooltip = tooltip.Substring(0, 127);
             }
 
-            // The private "text" field is set by reflection so the longer multi-line tooltip skips
-            // the length check on the public Text property. "UpdateIcon" is called only once the
-            // icon has been added to the shell; before that, the stored text is used when the icon
-            // is added.
+            // The private "_text" field (named "text" in older WinForms) is set by
+            // reflection so the longer multi-line tooltip skips the length check on the public
+            // Text property. "UpdateIcon" is called only once the icon has been added to the
+            // shell; before that, the stored text is used when the icon is added.
             var niType = typeof(NotifyIcon);
             var fieldFlags = BindingFlags.NonPublic | BindingFlags.Instance;
-            niType.GetField("text", fieldFlags).SetValue(_notifyIcon, tooltip);
-            if ((bool)niType.GetField("added", fieldFlags).GetValue(_notifyIcon))
+            niType.GetField("_text", fieldFlags).SetValue(_notifyIcon, tooltip);
+            if ((bool)niType.GetField("_added", fieldFlags).GetValue(_notifyIcon))
             {
                 niType.GetMethod("UpdateIcon", fieldFlags).Invoke(_notifyIcon, new object[] { true });
             }

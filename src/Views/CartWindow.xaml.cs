@@ -1,4 +1,5 @@
 using System.Reflection;
+using Draberia.Events;
 using Draberia.Interfaces;
 using FontStyle = System.Windows.FontStyle;
 
@@ -55,10 +56,23 @@ namespace Draberia.Views
                 { }
             }
         }
-    
-        // SKELETON: to be written.
+
+        /// <summary>
+        /// Shows the page once it has loaded, in place of the loading animation.
+        /// </summary>
         private void WebBrowserLoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
+            loading.Visibility = System.Windows.Visibility.Collapsed;
+            wb.Visibility = System.Windows.Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Closing the cart starts the licence recheck (WindowService.OnCloseCartRequested).
+        /// </summary>
+        protected override void OnClosed(System.EventArgs e)
+        {
+            base.OnClosed(e);
+            _eventAggregator.Publish(new CloseCartRequested());
         }
     }
 }
