@@ -11,6 +11,7 @@ namespace Draberia.ViewModels
     {
         internal ModalConfirmationViewModel(IEventAggregator eventAggregator, ModalType modalType)
         {
+            ModalType = modalType;
         }
         public bool IsOk { get; set; }
         public ModalType ModalType { get; }

@@ -57,9 +57,34 @@ namespace Draberia.ViewModels
         private int _notifyPeriod;
         private List<string> _availableTunnelDrivers;
         private readonly Dictionary<MBVPNLib._MBVpnDriverType, int> _driverTypeIndexes;
-        // SKELETON: to be written.
         internal PageSettingsViewModel(ILogger logger, IEventAggregator eventAggregator, IRegistryService registryService, ILicensingService licensingService, MBVPNLib.MBVpnServiceController serviceController)
         {
+            _log = logger.ForContext<PageSettingsViewModel>();
+            _eventAggregator = eventAggregator;
+            _registryService = registryService;
+            _licensingService = licensingService;
+            _serviceController = serviceController;
+            _vpnControllerClass = serviceController.VpnController as MBVPNLib.MBVpnControllerClass;
+            _vpnController = serviceController.VpnController;
+            _licenseController = serviceController.LicenseController;
+            _updateController = serviceController.UpdateController;
+
+            // The list keeps its order when it is rebuilt with translated names, so each driver's
+            // index is found once here.
+            AvailableTunnelDrivers = CreateAvailableTunnelDriverList();
+            _driverTypeIndexes = new Dictionary<MBVPNLib._MBVpnDriverType, int>
+            {
+                { MBVPNLib._MBVpnDriverType.MBVpnDriverType_WGNT, AvailableTunnelDrivers.IndexOf("WireGuardNT") },
+                { MBVPNLib._MBVpnDriverType.MBVpnDriverType_MBtun, AvailableTunnelDrivers.IndexOf(TranslationService.GetValue("DraberiaMBtun")) }
+            };
+            _tunnelDriverIndex = _driverTypeIndexes[_vpnControllerClass.GetDriverConfiguration()];
+
+            _eventAggregator.Subscribe<LanguageChanged>(OnLanguageChanged);
+            _eventAggregator.Subscribe<KeystoneCheckCompleted>(OnKeystoneCheckCompleted);
+            _eventAggregator.Subscribe<ConnectionStateChanged>(OnConnectionStateChanged);
+            _eventAggregator.Subscribe<ModalCloseEvent>(OnModalCloseEvent);
+            _updateController.UpdateAvailable += UpdateController_UpdateAvailable;
+            _updateController.UpdateDownloaded += UpdateController_UpdateDownloaded;
         }
 
         public IEventAggregator EventAggregator => _eventAggregator;
