@@ -169,6 +169,7 @@ namespace Draberia.ViewModels
                 OnPropertyChanged("ActivateContent");
                 OnPropertyChanged("SignInContent");
                 _activateCommand?.RaiseCanExecuteChanged();
+                _signInCommand?.RaiseCanExecuteChanged();
             }
         }
 
