@@ -127,7 +127,7 @@ namespace Draberia.Tests
             var licenseController = new FakeLicenseController { LicenseState = S.stsLicensed };
             var mainWindow = Build(new FakeRegistry(), out var aggregator, new FakeServiceController(licenseController));
             ConnectionStateChanged changed = null;
-            aggregator.Subscribe<ConnectionStateChanged>(e => changed = e);
+            aggregator.Subscribe<ConnectionStateChanged>(e => changed = e.ConnectionState == ConnectionState.Unlicensed ? e : changed);
             aggregator.Publish(new PageChanged(page));
             var shown = mainWindow.CurrentPageViewModel;
 

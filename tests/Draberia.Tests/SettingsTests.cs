@@ -15,13 +15,6 @@ using Xunit;
 
 namespace Draberia.Tests
 {
-    // Some of these tests switch the process-wide language; they run alone.
-    [CollectionDefinition(nameof(SettingsTests), DisableParallelization = true)]
-    public class SettingsTestsCollection
-    {
-    }
-
-    [Collection(nameof(SettingsTests))]
     public class SettingsTests
     {
         private readonly EventAggregator _agg = new EventAggregator();

@@ -9,6 +9,10 @@ using Draberia.Vpn.Interop;
 using Serilog.Core;
 using Xunit;
 
+// The language (TranslationService) and the thread culture are process-wide: test classes that
+// switch them must not run beside the others.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Draberia.Tests
 {
     public class StartTests
