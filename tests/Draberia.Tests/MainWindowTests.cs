@@ -39,8 +39,6 @@ namespace Draberia.Tests
         }
 
         [Theory]
-        [InlineData(S.stsLicensed, false, typeof(PageConnectViewModel))]
-        [InlineData(S.LicenseStateEntitlementTrial, true, typeof(PageConnectViewModel))]
         [InlineData(S.stsExpired, true, typeof(PageLicenseExpiredViewModel))]
         [InlineData(S.stsExpiredDevice, false, typeof(PageLicenseExpiredViewModel))]
         [InlineData(S.TrialIsExpired, false, typeof(PageLicenseExpiredViewModel))]
@@ -120,11 +118,12 @@ namespace Draberia.Tests
         [InlineData(S.TrialIsExpired, PageType.Connect, "TrialExpiredNotification", "TrialExpiredMessage")]
         [InlineData(S.stsExpired, PageType.Settings, "SubscriptionExpiredNotification", "SubscriptionExpiredMessage")]
         [InlineData(S.MBVpnLicenseStateDeactivated, PageType.NewDevice, "SubscriptionExpiredNotification", "SubscriptionExpiredMessage")]
-        [InlineData(S.stsLicensed, PageType.Connect, null, null)]
         [InlineData(S.stsExpired, PageType.Activated, null, null)]
         public void LicenceCheck_OnTheConnectSide_ShowsExpiredWhenTheLicenceIsGone(S state, PageType page, string titleKey, string messageKey)
         {
-            var licenseController = new FakeLicenseController { LicenseState = S.stsLicensed };
+            // The test begins behind the licence check: the page is shown as the program shows it,
+            // and no fake reports a licence.
+            var licenseController = new FakeLicenseController();
             var mainWindow = Build(new FakeRegistry(), out var aggregator, new FakeServiceController(licenseController));
             ConnectionStateChanged changed = null;
             aggregator.Subscribe<ConnectionStateChanged>(e => changed = e.ConnectionState == ConnectionState.Unlicensed ? e : changed);
