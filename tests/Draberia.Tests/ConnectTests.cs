@@ -296,7 +296,7 @@ namespace Draberia.Tests
         public void ReminderNotification_OnceWhenSeatsAreFree(int purchased, int used, int lastReminder, bool expected)
         {
             _registry.LastReminder = lastReminder;
-            var vm = Create(new FakeService(_service, new FakeLicenseController { Purchased = purchased, Used = used }));
+            var vm = Create(new FakeServiceController(new FakeLicenseController { EntitlementVolumePurchased = purchased, EntitlementVolumeUsed = used }));
             _aggregator.Publish(new PageChanged(PageType.Connect));
 
             Assert.Equal(expected, vm.Notifications.Any(n => n.Type == NotificationType.Reminder && n.Days == purchased - used));
@@ -348,68 +348,6 @@ namespace Draberia.Tests
             var skipped = new ModalWelcomeTutorialViewModel(_aggregator);
             skipped.SkipCommand.Execute(null);
             Assert.Same(skipped, Events<ModalCloseEvent>().Last().ModalViewModel);
-        }
-
-        private class FakeRegistry : IRegistryService
-        {
-            public bool HideIp;
-            public string LastLocation, PaymentShown = "";
-            public int LastNotification, LastReminder;
-            public bool GetHideIp() => HideIp; public void SetHideIp(bool value) => HideIp = value;
-            public bool GetShowWelcome() => false; public void SetShowWelcome(bool value) { }
-            public bool GetShowWelcomeTutorial() => false; public void SetShowWelcomeTutorial(bool value) { }
-            public bool GetShowSettingsTutorial() => false; public void SetShowSettingsTutorial(bool value) { }
-            public bool GetAutoLaunch() => false; public void SetAutoLaunch(bool value) { }
-            public string GetLastLocation() => LastLocation ?? "us_nyc"; public void SetLastLocation(string value) => LastLocation = value;
-            public string GetUpdatePaymentMethodLastShownDate() => PaymentShown; public void SetUpdatePaymentMethodLastShownDate(string value) => PaymentShown = value;
-            public string GetLanguage() => "en-US"; public void SetLanguage(string value) { }
-            public bool GetDarkMode() => false; public void SetDarkMode(bool value) { }
-            public int GetLastNotification() => LastNotification; public void SetLastNotification(int value) => LastNotification = value;
-            public int GetLastReminder() => LastReminder; public void SetLastReminder(int value) => LastReminder = value;
-            public void SetBrowserEmulation(string fileName) { }
-        }
-
-        private class FakeLicensing : ILicensingService
-        {
-            public string EndDate = "", AutoRenew = "", TermType = "";
-            public bool RenewFailed;
-            public void KeystoneCheckAsync() { }
-            public string GetEntitlementEndDate() => EndDate;
-            public string GetEntitlementAutoRenew() => AutoRenew;
-            public string GetEntitlementTermType() => TermType;
-            public bool IsEnhancedAutoRenewFailed() => RenewFailed;
-            public int MinutesSinceLastKeystoneCheck() => 0;
-            public bool IsPerpetualLicense() => string.IsNullOrWhiteSpace(EndDate);
-        }
-
-        /// <summary>
-        /// Reports device seats only; like the stand-in it stays deactivated.
-        /// </summary>
-        private class FakeLicenseController : MBVpnLicenseController
-        {
-            public int Purchased, Used;
-            public _MBVpnLicenseStateEnum LicenseState => _MBVpnLicenseStateEnum.MBVpnLicenseStateDeactivated;
-            public string Staging => "no";
-            public string Key => "";
-            public string EntitlementEndDate => "";
-            public string EntitlementAutoRenew => "";
-            public string EntitlementTermType => "";
-            public int EntitlementVolumePurchased => Purchased;
-            public int EntitlementVolumeUsed => Used;
-            public string LastContactDate => "";
-            public void Check() { }
-        }
-
-        private class FakeService : MBVpnServiceController
-        {
-            private readonly MBVpnServiceController _inner;
-            public FakeService(MBVpnServiceController inner, MBVpnLicenseController licenseController) { _inner = inner; LicenseController = licenseController; }
-            public string ProductVersion => _inner.ProductVersion;
-            public _MBVpnSCLogLevel LogLevel { get; set; }
-            public MBVpnLicenseController LicenseController { get; }
-            public MBVpnUpdateController UpdateController => _inner.UpdateController;
-            public MBVpnController VpnController => _inner.VpnController;
-            public event ServiceStoppingHandler ServiceStopping { add { } remove { } }
         }
     }
 }

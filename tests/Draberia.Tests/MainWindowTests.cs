@@ -165,36 +165,5 @@ namespace Draberia.Tests
 
         // BackgroundWorkers complete on the context that started them: without xunit's, on the pool.
         internal static void UseThreadPoolForWorkers() => SynchronizationContext.SetSynchronizationContext(null);
-
-        internal sealed class FakeRegistry : IRegistryService
-        {
-            public bool ShowWelcome, ShowWelcomeTutorial, ShowSettingsTutorial;
-            public bool GetShowWelcome() => ShowWelcome; public void SetShowWelcome(bool v) => ShowWelcome = v;
-            public bool GetShowWelcomeTutorial() => ShowWelcomeTutorial; public void SetShowWelcomeTutorial(bool v) => ShowWelcomeTutorial = v;
-            public bool GetShowSettingsTutorial() => ShowSettingsTutorial; public void SetShowSettingsTutorial(bool v) => ShowSettingsTutorial = v;
-            public bool GetHideIp() => false; public void SetHideIp(bool v) { }
-            public bool GetAutoLaunch() => false; public void SetAutoLaunch(bool v) { }
-            public string GetLastLocation() => null; public void SetLastLocation(string v) { }
-            public string GetUpdatePaymentMethodLastShownDate() => null; public void SetUpdatePaymentMethodLastShownDate(string v) { }
-            public string GetLanguage() => "en-US"; public void SetLanguage(string v) { }
-            public bool GetDarkMode() => false; public void SetDarkMode(bool v) { }
-            public int GetLastNotification() => 0; public void SetLastNotification(int v) { }
-            public int GetLastReminder() => 0; public void SetLastReminder(int v) { }
-            public void SetBrowserEmulation(string fileName) { }
-        }
-
-        // The stand-in with a state and an activation answer set by the test, as the view models see it.
-        internal sealed class FakeLicenseController : MBVpnLicenseControllerClass, MBVpnLicenseController, IMBVpnLicenseController, IMBVpnLicenseControllerV5
-        {
-            public new S LicenseState { get; set; } = S.MBVpnLicenseStateDeactivated;
-            public _MBVpnLicenseControllerReturnCode Answer { get; set; }
-            public new _MBVpnLicenseControllerReturnCode ActivateV2(string key, _MBVpnLicenseRedeemMethod method) => Answer;
-        }
-
-        internal sealed class FakeServiceController : MBVpnServiceControllerClass, MBVpnServiceController
-        {
-            public FakeServiceController(MBVpnLicenseController licenseController) => LicenseController = licenseController;
-            public new MBVpnLicenseController LicenseController { get; }
-        }
     }
 }

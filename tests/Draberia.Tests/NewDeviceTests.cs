@@ -120,22 +120,5 @@ namespace Draberia.Tests
             var expected = key == null ? null : string.Format(TranslationService.GetValue(key), purchased - used);
             Assert.Equal(expected, vm.RemainingDevices);
         }
-
-        /// <summary>
-        /// Only the seat counts differ from the stand-in: the licence stays deactivated.
-        /// </summary>
-        private class FakeLicenseController : MBVpnLicenseController
-        {
-            public _MBVpnLicenseStateEnum LicenseState => _MBVpnLicenseStateEnum.MBVpnLicenseStateDeactivated;
-            public string Staging => "no";
-            public string Key => string.Empty;
-            public string EntitlementEndDate => string.Empty;
-            public string EntitlementAutoRenew => string.Empty;
-            public string EntitlementTermType => string.Empty;
-            public int EntitlementVolumePurchased { get; set; }
-            public int EntitlementVolumeUsed { get; set; }
-            public string LastContactDate => string.Empty;
-            public void Check() { }
-        }
     }
 }

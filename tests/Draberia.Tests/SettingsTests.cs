@@ -314,53 +314,5 @@ namespace Draberia.Tests
             _agg.Publish(new CloseSettingsTutorialRequested());
             Assert.Single(_published.OfType<ModalCloseEvent>());
         }
-
-        private class FakeRegistry : IRegistryService
-        {
-            public bool AutoLaunch;
-            public bool DarkMode;
-            public string Language;
-
-            public bool GetAutoLaunch() => AutoLaunch;
-            public void SetAutoLaunch(bool value) => AutoLaunch = value;
-            public bool GetDarkMode() => DarkMode;
-            public void SetDarkMode(bool value) => DarkMode = value;
-            public string GetLanguage() => Language;
-            public void SetLanguage(string value) => Language = value;
-            public bool GetHideIp() => false;
-            public void SetHideIp(bool value) { }
-            public bool GetShowWelcome() => false;
-            public void SetShowWelcome(bool value) { }
-            public bool GetShowWelcomeTutorial() => false;
-            public void SetShowWelcomeTutorial(bool value) { }
-            public bool GetShowSettingsTutorial() => false;
-            public void SetShowSettingsTutorial(bool value) { }
-            public string GetLastLocation() => null;
-            public void SetLastLocation(string value) { }
-            public string GetUpdatePaymentMethodLastShownDate() => null;
-            public void SetUpdatePaymentMethodLastShownDate(string value) { }
-            public int GetLastNotification() => 0;
-            public void SetLastNotification(int value) { }
-            public int GetLastReminder() => 0;
-            public void SetLastReminder(int value) { }
-            public void SetBrowserEmulation(string fileName) { }
-        }
-
-        private class FakeLicensing : ILicensingService
-        {
-            public string EndDate = string.Empty;
-            public string AutoRenew = string.Empty;
-            public string TermType = string.Empty;
-            public int MinutesSinceCheck;
-            public int Checks;
-
-            public void KeystoneCheckAsync() => Checks++;
-            public string GetEntitlementEndDate() => EndDate;
-            public string GetEntitlementAutoRenew() => AutoRenew;
-            public string GetEntitlementTermType() => TermType;
-            public bool IsEnhancedAutoRenewFailed() => false;
-            public int MinutesSinceLastKeystoneCheck() => MinutesSinceCheck;
-            public bool IsPerpetualLicense() => string.IsNullOrWhiteSpace(EndDate);
-        }
     }
 }

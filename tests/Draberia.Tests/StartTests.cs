@@ -17,25 +17,6 @@ namespace Draberia.Tests
 {
     public class StartTests
     {
-        /// <summary>
-        /// The stand-in has no end date (perpetual), so the cases with one need this fake.
-        /// </summary>
-        private class FakeLicenseController : IMBVpnLicenseController, IMBVpnLicenseControllerV6
-        {
-            public int Checks;
-            public _MBVpnLicenseStateEnum LicenseState => _MBVpnLicenseStateEnum.MBVpnLicenseStateDeactivated;
-            public string Staging => "no";
-            public string Key => string.Empty;
-            public string EntitlementEndDate { get; set; }
-            public string EntitlementAutoRenew => string.Empty;
-            public string EntitlementTermType => string.Empty;
-            public string EntitlementEnhancedAutoRenew { get; set; }
-            public int EntitlementVolumePurchased => 0;
-            public int EntitlementVolumeUsed => 0;
-            public string LastContactDate { get; set; }
-            public void Check() => Interlocked.Increment(ref Checks);
-        }
-
         private static LicensingService Licensing(FakeLicenseController controller, EventAggregator aggregator = null)
         {
             return new LicensingService(Logger.None, aggregator ?? new EventAggregator(), controller);
