@@ -414,6 +414,11 @@ namespace Draberia.ViewModels
                     {
                         _disconnectConfirmation = new ModalConfirmationViewModel(_eventAggregator, ModalType.ConfirmDisconnect);
                         _eventAggregator.Publish(new ModalOpenEvent(_disconnectConfirmation));
+                        // From the tray or a toast the window may be closed: the question needs it.
+                        if (!_isMainWindowOpen)
+                        {
+                            _eventAggregator.Publish(new MainWindowOpenRequested());
+                        }
                     }
                     else
                     {

@@ -86,12 +86,17 @@ namespace Draberia.Tests
             Assert.True(vm.IsKillSwitch);
             Connect(vm);
 
+            _aggregator.Publish(new MainWindowOpened());
             vm.ToggleConnectionCommand.Execute(null);
             var modal = Assert.IsType<ModalConfirmationViewModel>(Events<ModalOpenEvent>().Single().ModalViewModel);
             _aggregator.Publish(new ModalCloseEvent(modal));
             Assert.Equal(MBVPN_CONNECTION_STATE_CONNECTED, Vpn.GetConnectionState());
+            Assert.Empty(Events<MainWindowOpenRequested>());
 
-            vm.ToggleConnectionCommand.Execute(null);
+            // From the tray with the window closed, the window opens for the question.
+            _aggregator.Publish(new MainWindowClosed());
+            _aggregator.Publish(new ConnectionStateChangeRequested());
+            Assert.Single(Events<MainWindowOpenRequested>());
             modal = (ModalConfirmationViewModel)Events<ModalOpenEvent>().Last().ModalViewModel;
             modal.IsOk = true;
             _aggregator.Publish(new ModalCloseEvent(modal));
