@@ -57,6 +57,7 @@ namespace Draberia.ViewModels
         private int _notifyPeriod;
         private List<string> _availableTunnelDrivers;
         private readonly Dictionary<MBVPNLib._MBVpnDriverType, int> _driverTypeIndexes;
+
         internal PageSettingsViewModel(ILogger logger, IEventAggregator eventAggregator, IRegistryService registryService, ILicensingService licensingService, MBVPNLib.MBVpnServiceController serviceController)
         {
             _log = logger.ForContext<PageSettingsViewModel>();
