@@ -107,6 +107,8 @@ namespace Draberia.Services
 
                 _notifyIcon = new NotifyIcon();
                 _notifyIcon.MouseClick += MouseClick;
+                // The connected time in the tooltip is brought up to date when the pointer is over the icon.
+                _notifyIcon.MouseMove += delegate { if (_tooltipData != null) SetNotifyIconText(GetTooltipText(_tooltipData)); };
                 // Clicking any balloon opens the main window, whatever the balloon was about.
                 _notifyIcon.BalloonTipClicked += delegate { _eventAggregator.Publish(new MainWindowOpenRequested()); };
                 _notifyIcon.ContextMenuStrip = contextMenu;

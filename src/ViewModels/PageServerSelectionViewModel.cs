@@ -119,6 +119,11 @@ namespace Draberia.ViewModels
 			// Disabling the chosen entry keeps it from being picked again as the exit in phase
 			// two.
 			NewEntryServer.IsEnabled = false;
+			// An exit picked before Back that is now the entry can no longer be applied.
+			if (NewExitServer == NewEntryServer)
+			{
+				NewExitServer = null;
+			}
 			IsPhaseTwo = true;
 			SetSelectionOnCountry(ExitServer);
 		}
@@ -130,9 +135,9 @@ namespace Draberia.ViewModels
 				NewEntryServer.IsEnabled = true;
 				IsPhaseTwo = false;
 				// Only reachable in phase two, where Next has already required a non-country
-				// entry, so this cast holds.
+				// entry, so this cast holds. The entry stays chosen, as the entry tree still shows
+				// it selected.
 				SetSelectionOnCountry((CityModel) NewEntryServer);
-				NewEntryServer = null;
 			}
 		}
 

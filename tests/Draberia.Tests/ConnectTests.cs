@@ -119,6 +119,16 @@ namespace Draberia.Tests
             Assert.Equal(mode == ConnectionMode.SingleHop, cities.Single(c => c.Id == "jp_tyo").IsEnabled);
             if (entryId != null)
             {
+                // Back keeps the entry that the tree still shows; an exit that has since become the entry is dropped.
+                selection.NewEntryServer = cities.Single(c => c.Id == entryId);
+                selection.NextCommand.Execute(null);
+                selection.NewExitServer = cities.Single(c => c.Id == exitId);
+                selection.BackCommand.Execute(null);
+                Assert.True(selection.NextCommand.CanExecute(null));
+                selection.NewEntryServer = cities.Single(c => c.Id == exitId);
+                selection.NextCommand.Execute(null);
+                Assert.False(selection.ChangeCommand.CanExecute(null));
+                selection.BackCommand.Execute(null);
                 selection.NewEntryServer = cities.Single(c => c.Id == entryId);
                 selection.NextCommand.Execute(null);
                 Assert.True(selection.IsPhaseTwo);
