@@ -45,21 +45,28 @@ namespace Draberia.Behaviors
                         animationTime = TimeSpan.FromMilliseconds(GetDuration(oldValue, newValue));
                     }
 
+                    // With no animation running or held, the base value is where the grid stands
+                    // (0 when never placed), and the slide starts there.
+                    double left = Canvas.GetLeft(grid), top = Canvas.GetTop(grid);
+                    bool fromPlace = !grid.HasAnimatedProperties;
+
                     // Setting the base values first keeps the grid at the target if the animation
                     // is later removed.
                     Canvas.SetLeft(grid, newValue.X);
                     Canvas.SetTop(grid, newValue.Y);
 
-                    // Only To is set, so each animation starts from the grid's current animated
-                    // position.
+                    // Otherwise only To is set, so each animation starts from the grid's current
+                    // animated position.
                     DoubleAnimation animateLeft = new DoubleAnimation
                     {
+                        From = fromPlace ? (double.IsNaN(left) ? 0 : left) : (double?)null,
                         To = newValue.X,
                         Duration = animationTime,
                     };
 
                     DoubleAnimation animateTop = new DoubleAnimation
                     {
+                        From = fromPlace ? (double.IsNaN(top) ? 0 : top) : (double?)null,
                         To = newValue.Y,
                         Duration = animationTime
                     };

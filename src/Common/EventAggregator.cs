@@ -17,9 +17,16 @@ namespace Draberia.Common
         public void Publish<T>(T message)
         {
             var messageType = typeof(T);
-            for (int i=0; i<_subscriptions.Count; i++)
+            // A copy taken under the lock, so a handler or another thread may subscribe or
+            // unsubscribe while this runs without another subscriber being skipped.
+            Subscription[] subscriptions;
+            lock (_subscriptions)
             {
-                var subscription = _subscriptions[i];
+                subscriptions = _subscriptions.ToArray();
+            }
+            for (int i=0; i<subscriptions.Length; i++)
+            {
+                var subscription = subscriptions[i];
                 // Matching uses the static type T. A subscriber to a base type also gets derived
                 // messages, but Publish<object> reaches only object subscribers.
                 if (subscription.Type.IsAssignableFrom(messageType))

@@ -19,11 +19,19 @@ namespace Draberia.Common
 
         /// <summary>
         /// The cast relies on Action&lt;in T&gt; variance when the subscribed type is a base of the
-        /// published type.
+        /// published type. Variance does not reach value types, so a value-type message for a
+        /// base-type subscriber is handed on boxed.
         /// </summary>
         internal void Handle<T>(T message)
         {
-            ((Action<T>)Handler).Invoke(message);
+            if (Handler is Action<T> action)
+            {
+                action.Invoke(message);
+            }
+            else
+            {
+                ((Delegate)Handler).DynamicInvoke(message);
+            }
         }
     }
 }

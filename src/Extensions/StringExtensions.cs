@@ -45,7 +45,7 @@ namespace Draberia.Extensions
                 {
                     int value = 0;
                     // CIDR must be 1 to 32
-                    if (!int.TryParse(final[1], out value) || (value < 1 || value > 32))
+                    if (!int.TryParse(final[1], NumberStyles.None, CultureInfo.InvariantCulture, out value) || (value < 1 || value > 32))
                         return false;
                     // The prefix is stripped so that the octet itself is validated below.
                     parts[3] = final[0];

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -9,6 +10,9 @@ namespace Draberia.Services
 {
     internal class ImagingService
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Missing file: the bundled ipicon.png. Icon extraction that throws: null, not the
         /// fallback. File exists but yields no icon: falls through to ipicon.png.
@@ -25,11 +29,14 @@ namespace Draberia.Services
                         {
                             using (var bitmap = executableIcon?.ToBitmap())
                             {
+                                // The GDI bitmap is copied into the source, then freed.
+                                var hBitmap = bitmap.GetHbitmap();
                                 var source = Imaging.CreateBitmapSourceFromHBitmap(
-                                        bitmap.GetHbitmap(),
+                                        hBitmap,
                                         IntPtr.Zero,
                                         Int32Rect.Empty,
                                         BitmapSizeOptions.FromEmptyOptions());
+                                DeleteObject(hBitmap);
 
                                 // Freezing makes the bitmap read-only, so it can be used from
                                 // threads other than the one that created it.

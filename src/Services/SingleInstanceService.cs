@@ -44,8 +44,14 @@ namespace Draberia.Services
                 else
                 {
                     // The semaphore is never waited on here; it exists only as a named marker for
-                    // as long as this process holds it.
-                    _semaphore = new Semaphore(0, 1, _semaphoreName);
+                    // as long as this process holds it. A copy started at the same moment may have
+                    // created it since the check above, and then this one only forwards.
+                    _semaphore = new Semaphore(0, 1, _semaphoreName, out bool createdNew);
+                    if (!createdNew)
+                    {
+                        SendArguments();
+                        return false;
+                    }
                     Task.Factory.StartNew(() =>
                     {
                         ListenForArguments();
@@ -62,28 +68,38 @@ namespace Draberia.Services
         }
 
         /// <summary>
-        /// Serves one client at a time (max one pipe instance), then re-enters to wait for the next
+        /// Serves one client at a time (max one pipe instance), then loops to wait for the next
         /// launch.
         /// </summary>
         private void ListenForArguments()
         {
             try
             {
-                using (var pipe = new NamedPipeServerStream(_semaphoreName, PipeDirection.In, 1))
+                while (true)
                 {
-                    pipe.WaitForConnection();
-                    using (var sr = new StreamReader(pipe))
+                    using (var pipe = new NamedPipeServerStream(_semaphoreName, PipeDirection.In, 1))
                     {
-                        // Reads just the first line, which matches the single WriteLine in
-                        // SendArguments.
-                        string receivedArguments = sr.ReadLine();
-                        // OnArgumentsReceived must be set before a second copy connects. It runs
-                        // on the listener thread, not the UI thread. If it is null or throws, the
-                        // catch logs the error and listening stops.
-                        OnArgumentsReceived.Invoke(receivedArguments);
+                        try
+                        {
+                            pipe.WaitForConnection();
+                            using (var sr = new StreamReader(pipe))
+                            {
+                                // Reads just the first line, which matches the single WriteLine in
+                                // SendArguments.
+                                string receivedArguments = sr.ReadLine();
+                                // OnArgumentsReceived must be set before a second copy connects. It
+                                // runs on the listener thread, not the UI thread. If it is null or
+                                // throws, or the copy goes away, the error is logged and listening
+                                // goes on.
+                                OnArgumentsReceived.Invoke(receivedArguments);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            _log.Error(e, "Unexpected error while serving a second instance.");
+                        }
                     }
                 }
-                ListenForArguments();
             }
             catch (Exception e)
             {
@@ -97,8 +113,9 @@ namespace Draberia.Services
             {
                 using (var pipe = new NamedPipeClientStream(".", _semaphoreName, PipeDirection.Out, PipeOptions.None))
                 {
-                    // Connect has no timeout, so this blocks until the first copy's pipe is ready.
-                    pipe.Connect();
+                    // Waits up to 5 s for the first copy's pipe; past that the catch logs and this
+                    // copy exits.
+                    pipe.Connect(5000);
                     using (var sw = new StreamWriter(pipe))
                     {
                         sw.AutoFlush = true;

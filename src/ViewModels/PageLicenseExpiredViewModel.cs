@@ -28,7 +28,7 @@ namespace Draberia.ViewModels
 			IEventAggregator eventAggregator,
 			MBVpnLicenseController licenseController)
 		{
-			_log = logger.ForContext<PageLicenseViewModel>();
+			_log = logger.ForContext<PageLicenseExpiredViewModel>();
 			_eventAggregator = eventAggregator;
 			_licenseController = licenseController;
 			_licenseControllerClass = _licenseController as MBVpnLicenseControllerClass;

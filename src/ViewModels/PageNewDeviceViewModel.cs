@@ -35,6 +35,7 @@ namespace Draberia.ViewModels
         private double _progressPercentage;
         private readonly TimeSpan _defaultTimeout = TimeSpan.FromSeconds(75);
         private TimeSpan _timeout;
+        private double _percentagePerSecond;
         private string _step2NextOrDoneButtonText = TranslationService.GetValue("Next");
         private BackgroundWorker _bw;
         private bool _bwRestart;
@@ -42,7 +43,7 @@ namespace Draberia.ViewModels
 
         internal PageNewDeviceViewModel(ILogger logger, IEventAggregator eventAggregator, MBVpnLicenseController licenseController)
         {
-            _log = logger.ForContext<PageLicenseViewModel>();
+            _log = logger.ForContext<PageNewDeviceViewModel>();
             _eventAggregator = eventAggregator;
             _licenseController = licenseController;
         }
@@ -293,9 +294,10 @@ namespace Draberia.ViewModels
                 if (DateTime.TryParse(result.Item3, CultureInfo.InvariantCulture, DateTimeStyles.None, out var expiration))
                 {
                     // Remaining time is measured against local time and rounded up, e.g. 74.2 s
-                    // left becomes 75 s; an expiry already past gives zero or a negative count.
+                    // left becomes 75 s; an expiry already past on the local clock (clock skew, a
+                    // slow reply) takes the 75 seconds default.
                     var sec = (expiration - DateTime.Now).TotalSeconds;
-                    secondsUntilExpire = Math.Ceiling(sec);
+                    secondsUntilExpire = sec > 0 ? Math.Ceiling(sec) : _defaultTimeout.TotalSeconds;
                     _timeout = TimeSpan.FromSeconds(secondsUntilExpire);
                 }
                 else
@@ -309,7 +311,7 @@ namespace Draberia.ViewModels
                 ProgressPercentage = 0;
                 // Step per tick so the bar reaches 100 after all seconds, e.g. 75 s gives about
                 // 1.333 per second.
-                var percentagePerSecond = 100.0 / secondsUntilExpire;
+                _percentagePerSecond = 100.0 / secondsUntilExpire;
 
                 // if the progress bar worker hasnt been created, create one
                 if (_bw == null)
@@ -318,10 +320,9 @@ namespace Draberia.ViewModels
 
                     _bw.DoWork += (d, s) =>
                     {
-                        // The countdown length is taken when the worker is first built, so a
-                        // restart reuses this value and this percentage step rather than the new
-                        // code's.
-                        var seconds = (int)secondsUntilExpire;
+                        // The countdown length and percentage step are read at each run, so a
+                        // restart takes the new code's.
+                        var seconds = (int)_timeout.TotalSeconds;
 
                         while (seconds > 0)
                         {
@@ -366,7 +367,7 @@ namespace Draberia.ViewModels
                     _bw.ProgressChanged += (bw, by) =>
                     {
                         ProgressSeconds = TimeSpan.FromSeconds((int)by.UserState);
-                        ProgressPercentage += percentagePerSecond;
+                        ProgressPercentage += _percentagePerSecond;
                     };
 
                     _bw.WorkerSupportsCancellation = true;

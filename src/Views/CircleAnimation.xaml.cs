@@ -22,8 +22,7 @@ namespace Draberia.Views
                 typeof(CircleAnimation), new PropertyMetadata(0.0, OnProgressValueChanged));
 
         /// <summary>
-        /// Registered as object, not double, so a TimeSpan can be bound; the double getter cast
-        /// fails on a TimeSpan.
+        /// Registered as object, not double, so a TimeSpan can be bound; the wrapper is object too.
         /// </summary>
         public static readonly DependencyProperty SecondsValueProperty =
             DependencyProperty.Register(nameof(SecondsValue), typeof(object),
@@ -40,9 +39,9 @@ namespace Draberia.Views
             set { SetValue(ProgressValueProperty, value); }
         }
 
-        public double SecondsValue
+        public object SecondsValue
         {
-            get { return (double) GetValue(SecondsValueProperty); }
+            get { return GetValue(SecondsValueProperty); }
             set { SetValue(SecondsValueProperty, value); }
         }
 

@@ -295,6 +295,8 @@ namespace Draberia.Tests
         public void Tutorial_Closes(string how)
         {
             var tutorial = new ModalSettingsTutorialViewModel(_agg);
+            var trayRequests = 0;
+            _agg.Subscribe<CloseSettingsTutorialRequested>(_ => trayRequests++);
             if (how == "skip")
             {
                 tutorial.SkipCommand.Execute(null);
@@ -313,6 +315,8 @@ namespace Draberia.Tests
             // Once closed, a later tray request closes nothing more.
             _agg.Publish(new CloseSettingsTutorialRequested());
             Assert.Single(_published.OfType<ModalCloseEvent>());
+            // The tutorial unsubscribes while the request is published: a later subscriber still hears it.
+            Assert.Equal(how == "tray" ? 2 : 1, trayRequests);
         }
     }
 }

@@ -56,6 +56,19 @@ namespace Draberia.Tests
             Assert.Equal(0, controller.Checks);
         }
 
+        [Fact]
+        public void AggregatorHandsAValueTypeMessageToABaseTypeSubscriber()
+        {
+            var aggregator = new EventAggregator();
+            var received = new System.Collections.Generic.List<object>();
+            aggregator.Subscribe<object>(received.Add);
+            aggregator.Subscribe<IComparable>(received.Add);
+
+            aggregator.Publish(5);
+
+            Assert.Equal(new object[] { 5, 5 }, received);
+        }
+
         [Theory]
         [InlineData(null, true)]
         [InlineData("", true)]
