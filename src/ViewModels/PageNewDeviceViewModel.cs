@@ -35,7 +35,6 @@ namespace Draberia.ViewModels
         private double _progressPercentage;
         private readonly TimeSpan _defaultTimeout = TimeSpan.FromSeconds(75);
         private TimeSpan _timeout;
-        private double _percentagePerSecond;
         private string _step2NextOrDoneButtonText = TranslationService.GetValue("Next");
         private BackgroundWorker _bw;
         private bool _bwRestart;
@@ -309,9 +308,6 @@ namespace Draberia.ViewModels
                 ProgressSeconds = _timeout;
 
                 ProgressPercentage = 0;
-                // Step per tick so the bar reaches 100 after all seconds, e.g. 75 s gives about
-                // 1.333 per second.
-                _percentagePerSecond = 100.0 / secondsUntilExpire;
 
                 // if the progress bar worker hasnt been created, create one
                 if (_bw == null)
@@ -367,7 +363,9 @@ namespace Draberia.ViewModels
                     _bw.ProgressChanged += (bw, by) =>
                     {
                         ProgressSeconds = TimeSpan.FromSeconds((int)by.UserState);
-                        ProgressPercentage += _percentagePerSecond;
+                        // Step per tick so the bar reaches 100 after all seconds, e.g. 75 s gives
+                        // about 1.333 per second.
+                        ProgressPercentage += 100.0 / _timeout.TotalSeconds;
                     };
 
                     _bw.WorkerSupportsCancellation = true;
